@@ -1,11 +1,9 @@
 using CEActPdfTagging.Engines;
 using CEActPdfTagging.Settings;
-using CECommon.ExtensionMethods;
 using CECommon.Interfaces;
 using CECommon.Logging;
 using CECommon.Settings;
 using CECommon.Structures;
-using foxit;
 using System;
 using System.IO;
 using System.Threading;
@@ -77,9 +75,9 @@ namespace CEActPdfTagging
                     // tagged PDFs are left untouched.
                     if (inputFile.Equals(doc.Media[0].FileName) == false)
                     {
-                        // The Aspose output path is not written back to the media entry, so the
-                        // document keeps pointing at the Foxit output.
-                        string result = new AsposeTagger().Tag(doc.Media[0].FileName, doc.UserFileName);
+                        // The media entry takes the Aspose output path, which equals the Foxit
+                        // output when the PDF was already PDF/UA compliant.
+                        doc.Media[0].FileName = new AsposeTagger().Tag(doc.Media[0].FileName, doc.UserFileName);
                     }
 
                 }

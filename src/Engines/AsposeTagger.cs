@@ -1,5 +1,4 @@
 using CECommon.Logging;
-using CECommon.ProcessIntegration;
 using foxit.common;
 using foxit.pdf;
 using System;
@@ -32,8 +31,8 @@ namespace CEActPdfTagging.Engines
 
                 using (Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(inputFile))
                 {
-                    // Already compliant documents are not converted or saved, yet the output path
-                    // is still returned even though that file may not exist.
+                    // Already compliant documents are not converted or saved, and the input path
+                    // is returned, which tells the caller no new file was made.
                     if (pdfDocument.IsPdfUaCompliant == false)
                     {
                         // Create PdfFormatConversionOptions object
@@ -50,10 +49,12 @@ namespace CEActPdfTagging.Engines
                         pdfDocument.Save(outputFile);
 
                     }
+                    else
+                    {
+                        return inputFile;
+                    }
                 }
 
-                // The returned path is built before opening, so it is the same whether or not a
-                // file was written.
                 return outputFile;
 
             }

@@ -1,13 +1,9 @@
 using CECommon.Logging;
-using CECommon.ProcessIntegration;
 using CEActPdfTagging.Helpers;
 using foxit.addon.accessibility;
 using foxit.common;
 using foxit.common.fxcrt;
 using foxit.pdf;
-using foxit.pdf.annots;
-using foxit.pdf.annots.app;
-using foxit.pdf.interform;
 using foxit.pdf.objects;
 using System;
 using System.IO;
@@ -41,6 +37,7 @@ namespace CEActPdfTagging.Engines
 
                     using (TaggedPDF taggedPDF = new TaggedPDF(doc))
                     {
+                        taggedPDF.SetCallback(new TaggedPDFCallbackImpl());
                         // Tagging is progressive; the loop keeps calling Continue until the state
                         // leaves e_ToBeContinued, either finished or failed.
                         Progressive progress = taggedPDF.StartTagDocument(null);

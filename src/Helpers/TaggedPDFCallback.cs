@@ -1,8 +1,6 @@
 using foxit.addon.accessibility;
 using foxit.common.fxcrt;
 using foxit.pdf;
-using foxit.pdf.annots;
-using foxit.pdf.interform;
 using foxit.pdf.objects;
 using Microsoft.Win32.SafeHandles;
 using System;
