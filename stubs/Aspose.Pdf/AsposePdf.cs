@@ -23,12 +23,9 @@ namespace Aspose.Pdf
         public PdfFormatConversionOptions(string logFileName, PdfFormat format)
         {
             LogFileName = logFileName;
-            Format = format;
         }
 
         public string LogFileName { get; }
-
-        public PdfFormat Format { get; }
     }
 
     /// <summary>
