@@ -162,20 +162,28 @@ namespace CEActPdfTagging.Tests
         }
 
         [Fact]
-        public void UnreadablePdfGivesOneErrorAndRunGoesOn()
+        public void PdfThatCannotBeReadOrTaggedGivesOneErrorAndRunGoesOn()
         {
             string broken = Path.Combine(dir, "broken.pdf");
             File.WriteAllText(broken, "not a PDF");
-            WorkflowDocument[] docs = { Doc(broken), Doc(WritePdf("next.pdf", 1)) };
+            // A PDF with no pages: the auto-tagging ends in its error state.
+            string empty = Path.Combine(dir, "empty.pdf");
+            File.WriteAllText(empty, "%PDF-1.4\n1 0 obj <</Type /Catalog /Pages 2 0 R>> endobj\n2 0 obj <</Type /Pages /Kids [] /Count 0>> endobj\ntrailer <</Root 1 0 R>>\n%%EOF\n");
+            WorkflowDocument[] docs = { Doc(broken), Doc(empty), Doc(WritePdf("next.pdf", 1)) };
 
             Assert.True(Run(PdfTaggingTypes.FoxitPdf, docs));
 
-            ProgressMessage message = Assert.Single(progress);
-            Assert.Equal(ProgressTypes.Error, message.Type);
-            Assert.StartsWith("Error tagging PDF: ", message.Message);
-            Assert.EndsWith("No tagging is applied.", message.Message);
+            Assert.Equal(2, progress.Count);
+            foreach (ProgressMessage message in progress)
+            {
+                Assert.Equal(ProgressTypes.Error, message.Type);
+                Assert.StartsWith("Error tagging PDF: ", message.Message);
+                Assert.EndsWith("No tagging is applied.", message.Message);
+            }
             Assert.Equal(broken, docs[0].Media[0].FileName);
-            Assert.Equal(Path.Combine(dir, "next_tgf_tgfa.pdf"), docs[1].Media[0].FileName);
+            Assert.Equal(empty, docs[1].Media[0].FileName);
+            Assert.False(File.Exists(Path.Combine(dir, "empty_tgf.pdf")));
+            Assert.Equal(Path.Combine(dir, "next_tgf_tgfa.pdf"), docs[2].Media[0].FileName);
         }
 
         [Fact]

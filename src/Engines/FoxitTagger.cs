@@ -46,6 +46,8 @@ namespace CEActPdfTagging.Engines
                         {
                             state = progress.Continue();
                         }
+                        // A failed auto-tagging is not saved as tagged output.
+                        if (state == Progressive.State.e_Error) throw new Exception("Auto-tagging failed");
                     }
 
                     // Set language
