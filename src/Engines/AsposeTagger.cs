@@ -26,7 +26,7 @@ namespace CEActPdfTagging.Engines
             try
             {
                 // Output name gets a "_tgfa" suffix, e.g. "report_tgf.pdf" becomes
-                // "report_tgfa.pdf" in the same folder.
+                // "report_tgf_tgfa.pdf" in the same folder.
                 string outputFile = Path.Combine(Path.GetDirectoryName(inputFile), Path.GetFileNameWithoutExtension(inputFile) + "_tgfa" + ".pdf");
 
                 using (Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(inputFile))
@@ -67,8 +67,8 @@ namespace CEActPdfTagging.Engines
 
         private static void SetDocumentTitle(Aspose.Pdf.Document pdfDoc, string title)
         {
-            // some versions of PDF/UA validator, e.g. 4.13, ignores docuemnt.Info.Title attribute, so we also set
-            // metadata document.Matadata["dc:title"] to make the validator happy.
+            // some versions of PDF/UA validator, e.g. 4.13, ignores document.Info.Title attribute, so we also set
+            // metadata document.Metadata["dc:title"] to make the validator happy.
             pdfDoc.Info.Title = title;
             try
             {
